@@ -1,7 +1,7 @@
 /*
  * The rules and error paths the jobs rest on, run in this process against the mod as the game's
- * stand-in program starts it: its assemblies loaded, the mod's static constructor run, the def
- * table made and a 50x50 map current. Each test drains the manager and clears the map when done.
+ * stand-in program starts it: once, its assemblies loaded, the mod's static constructor run and the
+ * def table made; then a new 50x50 map current for each test, which drains the manager when done.
  */
 using System;
 using System.Collections.Generic;
@@ -19,13 +19,18 @@ namespace Tests
     {
         private readonly Map map;
 
-        public RuleTests()
+        /// <summary>Starts the mod once, as the program does.</summary>
+        static RuleTests()
         {
-            // The platform mod and the vehicle mod are loaded before the mod starts, as the program does.
+            // The platform mod and the vehicle mod are loaded before the mod starts.
             Assert.NotNull(typeof(Building_Platform).Assembly);
             Assert.NotNull(typeof(VehiclePawn).Assembly);
             RuntimeHelpers.RunClassConstructor(typeof(BuildingCapsuleVehiclePatchMain).TypeHandle);
             Game.Program.MakeDefs();
+        }
+
+        public RuleTests()
+        {
             map = Find.CurrentMap = new Map(50);
         }
 
