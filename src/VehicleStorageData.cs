@@ -86,14 +86,14 @@ namespace BuildingCapsuleVehiclePatch
                 Thing spawned = null;
                 try
                 {
-                    // First route passes the respawn flag as true; the fallback below repeats the
-                    // call with it false.
-                    spawned = GenSpawn.Spawn(thing, spawnPos, map, rotation, WipeMode.Vanish, true, false);
-                    Log.Message("[BuildingCapsuleVehiclePatch] Spawn respawn=true result: " + (spawned != null ? spawned.Label : "null"));
+                    // The thing is new, so the respawn flag is false and it is set up as on a first
+                    // spawn; the fallback below repeats the call with another new thing.
+                    spawned = GenSpawn.Spawn(thing, spawnPos, map, rotation, WipeMode.Vanish, false, false);
+                    Log.Message("[BuildingCapsuleVehiclePatch] Spawn respawn=false result: " + (spawned != null ? spawned.Label : "null"));
                 }
                 catch (System.Exception e1)
                 {
-                    Log.Warning("[BuildingCapsuleVehiclePatch] GenSpawn(respawn=true) failed: " + e1.Message);
+                    Log.Warning("[BuildingCapsuleVehiclePatch] GenSpawn(respawn=false) failed: " + e1.Message);
                     try
                     {
                         // Each retry makes a new thing from the def instead of reusing the one
