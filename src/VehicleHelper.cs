@@ -186,17 +186,17 @@ namespace BuildingCapsuleVehiclePatch
             if (size.x <= 0 || size.z <= 0)
                 size = new IntVec2(1, 1);
 
-            // Integer halving makes the scan span 2*half+1 cells per axis around Position. A
-            // 5-wide platform covers offsets -2..2, exactly 5 cells, and a 4-wide one also covers
-            // -2..2. Rotation is not considered.
+            // The scan spans exactly size cells per axis around Position, as the footprint does. A
+            // 5-wide platform covers offsets -2..2, and a 4-wide one covers -1..2. Rotation is not
+            // considered.
             int halfX = size.x / 2;
             int halfZ = size.z / 2;
 
             IntVec3 center = platform.Position;
 
-            for (int dx = -halfX; dx <= halfX; dx++)
+            for (int dx = -(size.x - 1) / 2; dx <= halfX; dx++)
             {
-                for (int dz = -halfZ; dz <= halfZ; dz++)
+                for (int dz = -(size.z - 1) / 2; dz <= halfZ; dz++)
                 {
                     cells.Add(center + new IntVec3(dx, 0, dz));
                 }

@@ -89,6 +89,13 @@ namespace Tests
             Assert.Equal(8, cells.Min(c => c.z));
             Assert.Equal(12, cells.Max(c => c.z));
             Assert.Equal(new[] { truck }, VehicleHelper.GetVehiclesOnPlatform(platform));
+
+            // An even size spans the same cells as the footprint: offsets -1..2 for 4 cells.
+            platform.def = new ThingDef { defName = "Platform", size = new IntVec2(4, 4) };
+            cells = VehicleHelper.GetPlatformCells(platform);
+            Assert.Equal(16, cells.Distinct().Count());
+            Assert.Equal(9, cells.Min(c => c.x));
+            Assert.Equal(9, cells.Min(c => c.z));
         }
 
         [Fact]
