@@ -2,11 +2,12 @@
  * Keeps vehicles with a portable platform when it is packed and set up again, by patching the
  * platform type found by reflection and also ThingWithComps.SpawnSetup and Thing.Destroy. On
  * packing, a prefix despawns the vehicles that fit and records them in two static lists. A postfix
- * then files their data under the new capsule's ID in StoredVehiclesManager. Destroying a capsule
- * moves that data into the map's VehicleStorageMapComponent queue. When a platform spawns,
- * vehicles come back from the despawned list first, then from that queue, then from whatever
- * StoredVehiclesManager still holds. The pack-up prefix and postfix share savedMap and
- * pendingVehicles, so they only work as a pair around one PackUpAsCapsule call.
+ * then files their data under the new capsule's ID in StoredVehiclesManager, and the vehicles
+ * themselves under that ID too. Destroying a capsule moves that data into the map's
+ * VehicleStorageMapComponent queue and hands its vehicles to the despawned list. When a platform
+ * spawns, vehicles come back from the despawned list first, then from that queue, then from what
+ * destroyed capsules left in StoredVehiclesManager. The pack-up prefix and postfix share savedMap
+ * and pendingVehicles, so they only work as a pair around one PackUpAsCapsule call.
  */
 using System;
 using System.Collections.Generic;
@@ -41,9 +42,18 @@ namespace BuildingCapsuleVehiclePatch
         private static IntVec3 savedPlatformPos = IntVec3.Zero;
         /// <summary>
         /// Holds the despawned vehicle objects themselves so the next platform spawn can put the
-        /// same things back; unlike pendingVehicles, only a platform spawn empties it.
+        /// same things back: those of destroyed capsules, and those packed with no capsule found.
         /// </summary>
         private static List<Thing> despawnedVehiclePawns = new List<Thing>();
+        /// <summary>
+        /// The despawned vehicle objects of each capsule still packed, by the capsule's ID.
+        /// </summary>
+        private static Dictionary<int, List<Thing>> packedVehiclePawns = new Dictionary<int, List<Thing>>();
+        /// <summary>
+        /// IDs of destroyed capsules whose data went back to StoredVehiclesManager; a platform
+        /// spawn takes only these entries from it.
+        /// </summary>
+        private static List<int> releasedCapsuleIDs = new List<int>();
 
         /// <summary>
         /// Runs once at startup through StaticConstructorOnStartup; every hook is installed here
@@ -200,7 +210,7 @@ namespace BuildingCapsuleVehiclePatch
                     {
                         // Each vehicle is recorded twice: as data in pendingVehicles, which the
                         // postfix files under the capsule ID, and as the live object in
-                        // despawnedVehiclePawns, which the next platform spawn uses first.
+                        // despawnedVehiclePawns, which the postfix files under that ID too.
                         pendingVehicles.Add(new VehicleStorageData(vehicle, platformPos));
                         // De-spawn (not destroy) - removes from map but keeps Thing alive
                         vehicle.DeSpawn(DestroyMode.Vanish);
@@ -243,17 +253,15 @@ namespace BuildingCapsuleVehiclePatch
                 Thing capsuleThing = null;
                 if (capsuleType != null)
                 {
-                    // Takes the first capsule-type thing the lister yields anywhere on the map;
-                    // its position is not compared with the platform's.
+                    // Takes the capsule-type thing with the highest ID anywhere on the map, the one
+                    // made last; its position is not compared with the platform's.
                     foreach (Thing t in map.listerThings.AllThings)
                     {
-                        if (capsuleType.IsInstanceOfType(t))
-                        {
+                        if (capsuleType.IsInstanceOfType(t) && (capsuleThing == null || t.thingIDNumber > capsuleThing.thingIDNumber))
                             capsuleThing = t;
-                            Log.Message($"[BuildingCapsuleVehiclePatch] Found capsule: {t.Label} ID: {t.thingIDNumber}");
-                            break;
-                        }
                     }
+                    if (capsuleThing != null)
+                        Log.Message($"[BuildingCapsuleVehiclePatch] Found capsule: {capsuleThing.Label} ID: {capsuleThing.thingIDNumber}");
                 }
 
                 // If capsule type not found, try to find MinifiedThing containing platform
@@ -277,6 +285,11 @@ namespace BuildingCapsuleVehiclePatch
                 {
                     // Store vehicles to manager under the capsule's ID
                     StoredVehiclesManager.StoreVehicles(capsuleThing.thingIDNumber, pendingVehicles.ToList());
+                    // The vehicles this pack despawned, the last ones in the list, go with the
+                    // capsule, so only its own set-up brings them back.
+                    int first = despawnedVehiclePawns.Count - pendingVehicles.Count;
+                    packedVehiclePawns[capsuleThing.thingIDNumber] = despawnedVehiclePawns.GetRange(first, pendingVehicles.Count);
+                    despawnedVehiclePawns.RemoveRange(first, pendingVehicles.Count);
                     Log.Message($"[BuildingCapsuleVehiclePatch] Stored {pendingVehicles.Count} vehicle(s) in capsule ID {capsuleThing.thingIDNumber} (Type: {capsuleThing.GetType().Name})");
                 }
                 else
@@ -434,11 +447,12 @@ namespace BuildingCapsuleVehiclePatch
                         var mapComp = map.GetComponent<VehicleStorageMapComponent>();
                         if (mapComp != null)
                             mapComp.DequeueDeployment();
-                        // Once the live vehicles are back, the map queue and the whole manager are
-                        // emptied and their data discarded. This stops stored data from spawning
-                        // the same vehicles a second time, and it also drops entries filed under
-                        // any other capsule.
-                        StoredVehiclesManager.DrainAllVehicles();
+                        // Once the live vehicles are back, the map queue and the destroyed
+                        // capsules' entries in the manager are emptied and their data discarded.
+                        // This stops stored data from spawning the same vehicles a second time;
+                        // capsules still packed keep theirs.
+                        releasedCapsuleIDs.ForEach(id => StoredVehiclesManager.GetAndRemoveVehicles(id));
+                        releasedCapsuleIDs.Clear();
                         return;
                     }
 
@@ -477,9 +491,10 @@ namespace BuildingCapsuleVehiclePatch
 
                     // PRIORITY 3: Fallback to StoredVehiclesManager
                     Log.Message("[BuildingCapsuleVehiclePatch] Trying StoredVehiclesManager fallback...");
-                    // Last resort: every entry in the manager, under any capsule ID, is drained
-                    // and spawned here; failed spawns are not logged on this path.
-                    var managerVehicles = StoredVehiclesManager.DrainAllVehicles();
+                    // Last resort: the entries that destroyed capsules left in the manager are
+                    // drained and spawned here; failed spawns are not logged on this path.
+                    var managerVehicles = releasedCapsuleIDs.SelectMany(StoredVehiclesManager.GetAndRemoveVehicles).ToList();
+                    releasedCapsuleIDs.Clear();
                     if (managerVehicles.Count > 0)
                     {
                         Log.Message($"[BuildingCapsuleVehiclePatch] Platform deploying {managerVehicles.Count} vehicle(s) from StoredVehiclesManager fallback");
@@ -513,6 +528,13 @@ namespace BuildingCapsuleVehiclePatch
             // Check if this is a capsule being destroyed
             if (capsuleType != null && capsuleType.IsInstanceOfType(__instance))
             {
+                // Its despawned vehicles go to the list that the next platform spawn takes.
+                if (packedVehiclePawns.TryGetValue(__instance.thingIDNumber, out List<Thing> pawns))
+                {
+                    despawnedVehiclePawns.AddRange(pawns);
+                    packedVehiclePawns.Remove(__instance.thingIDNumber);
+                }
+
                 // Removes the entry for this ID from the manager; a capsule with no entry gives an
                 // empty list and nothing else happens.
                 var vehicles = StoredVehiclesManager.GetAndRemoveVehicles(__instance.thingIDNumber);
@@ -540,9 +562,10 @@ namespace BuildingCapsuleVehiclePatch
                         {
                             Log.Warning("[BuildingCapsuleVehiclePatch] No MapComponent on map, falling back to StoredVehiclesManager");
                             // The data is filed again under the destroyed capsule's ID; from then
-                            // on, only the platform-spawn drain, which takes every entry
-                            // regardless of ID, reaches it.
+                            // on, only the platform-spawn drain of destroyed capsules' entries
+                            // reaches it.
                             StoredVehiclesManager.StoreVehicles(__instance.thingIDNumber, vehicles);
+                            releasedCapsuleIDs.Add(__instance.thingIDNumber);
                             return;
                         }
                     }
@@ -550,6 +573,7 @@ namespace BuildingCapsuleVehiclePatch
                     {
                         Log.Warning("[BuildingCapsuleVehiclePatch] No map available, keeping in StoredVehiclesManager");
                         StoredVehiclesManager.StoreVehicles(__instance.thingIDNumber, vehicles);
+                        releasedCapsuleIDs.Add(__instance.thingIDNumber);
                     }
                 }
             }

@@ -107,6 +107,16 @@ namespace Tests
             string[] listing = LastListing(Run(Packed + "deploy 30 30\nbuild\nthings\n"));
             Assert.Contains("#2 Truck VehiclePawn (30, 30) East hp=80 drafted=False riders=0", listing);
             Assert.Contains("#5 Buggy VehiclePawn (30, 30) South hp=30 drafted=False riders=0", listing);
+
+            // Two platforms packed: a newly built platform takes none of their vehicles, and each
+            // capsule, its records filed under its own ID, brings back only its own.
+            string output = Run("platform 10 10\nvehicle Buggy 12 8\nplatform 30 10\nvehicle Truck 30 11\npress 10 10 1\npress 30 10 1\n"
+                + "platform 20 40\ndeploy 10 30\nbuild\ndeploy 30 30\nbuild\nthings\n");
+            Assert.Contains("Stored 1 vehicle(s) in capsule ID 6", output);
+            Assert.Equal(2, output.Split("Enqueued 1 vehicle(s) in MapComponent").Length - 1);
+            listing = LastListing(output);
+            Assert.Contains("#2 Buggy VehiclePawn (10, 30) North hp=100 drafted=False riders=0", listing);
+            Assert.Contains("#4 Truck VehiclePawn (30, 30) North hp=100 drafted=False riders=0", listing);
         }
 
         [Fact]

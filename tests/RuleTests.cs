@@ -51,16 +51,22 @@ namespace Tests
         };
 
         [Fact]
-        public void PlatformSpawnDrainsTheManagerWhenNoLiveVehiclesOrQueueAreThere()
+        public void PlatformSpawnDrainsWhatDestroyedCapsulesLeftInTheManagerAndNothingElse()
         {
-            StoredVehiclesManager.StoreVehicles(99, new List<VehicleStorageData> { Record("Truck", 0, 1) });
+            // 99 stands for a capsule still packed; the other is destroyed with no map to take its records.
+            StoredVehiclesManager.StoreVehicles(99, new List<VehicleStorageData> { Record("Buggy", 0, 0) });
+            Thing capsule = Make("BuildingCapsule");
+            StoredVehiclesManager.StoreVehicles(capsule.thingIDNumber, new List<VehicleStorageData> { Record("Truck", 0, 1) });
+            Find.CurrentMap = null;
+            capsule.Destroy(DestroyMode.Vanish);
             GenSpawn.Spawn(Make("Platform"), new IntVec3(20, 0, 20), map);
 
             Thing truck = Assert.Single(map.listerThings.AllThings.OfType<VehiclePawn>());
             Assert.Equal(new IntVec3(20, 0, 21), truck.Position);
             Assert.Equal("East", truck.Rotation.ToString());
             Assert.Equal(80, truck.HitPoints);
-            Assert.False(StoredVehiclesManager.HasStoredVehicles(99));
+            Assert.False(StoredVehiclesManager.HasStoredVehicles(capsule.thingIDNumber));
+            Assert.True(StoredVehiclesManager.HasStoredVehicles(99));
         }
 
         [Fact]
