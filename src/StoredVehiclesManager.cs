@@ -1,5 +1,5 @@
 /*
- * Holds captured vehicle records in a static dictionary keyed by platform thing ID until a caller
+ * Holds captured vehicle records in a static dictionary keyed by capsule thing ID until a caller
  * takes them back out. Nothing here writes this dictionary to a save.
  */
 using System.Collections.Generic;
