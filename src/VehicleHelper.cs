@@ -84,22 +84,14 @@ namespace BuildingCapsuleVehiclePatch
                 FieldInfo sizeField = defType.GetField("size",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
-                if (sizeField != null)
-                {
-                    object val = sizeField.GetValue(pawnDef);
-                    if (val is IntVec2)
-                        return (IntVec2)val;
-                }
+                if (sizeField != null && sizeField.GetValue(pawnDef) is IntVec2 fieldSize)
+                    return fieldSize;
 
                 PropertyInfo sizeProperty = defType.GetProperty("size",
                     BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
-                if (sizeProperty != null)
-                {
-                    object val = sizeProperty.GetValue(pawnDef);
-                    if (val is IntVec2)
-                        return (IntVec2)val;
-                }
+                if (sizeProperty != null && sizeProperty.GetValue(pawnDef) is IntVec2 propertySize)
+                    return propertySize;
 
                 if (pawnDef.size.x > 0 && pawnDef.size.z > 0)
                     return pawnDef.size;
@@ -145,13 +137,11 @@ namespace BuildingCapsuleVehiclePatch
 
                 if (allPawnsInMethod != null)
                 {
-                    object pawns = allPawnsInMethod.Invoke(vehicle, null);
-                    if (pawns != null && pawns is IEnumerable<Pawn>)
+                    if (allPawnsInMethod.Invoke(vehicle, null) is IEnumerable<Pawn> pawns)
                     {
-                        IEnumerable<Pawn> pawnsEnum = (IEnumerable<Pawn>)pawns;
                         // Occupants are copied to a list first, so removing them does not change
                         // the sequence being walked.
-                        List<Pawn> pawnList = pawnsEnum.ToList();
+                        List<Pawn> pawnList = pawns.ToList();
 
                         MethodInfo removeMethod = vType.GetMethod("RemovePawn",
                             BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
@@ -217,7 +207,7 @@ namespace BuildingCapsuleVehiclePatch
             foreach (IntVec3 cell in cells)
             {
                 // Footprint cells beyond the map edge are skipped.
-                if (!GenGrid.InBounds(cell, platform.Map))
+                if (!cell.InBounds(platform.Map))
                     continue;
 
                 var things = platform.Map.thingGrid.ThingsAt(cell);
