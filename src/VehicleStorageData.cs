@@ -108,9 +108,8 @@ namespace BuildingCapsuleVehiclePatch
                         Log.Warning("[BuildingCapsuleVehiclePatch] GenSpawn(normal) failed: " + e2.Message);
                         thing = ThingMaker.MakeThing(vehicleDef);
                         thing.Rotation = rotation;
-                        Thing output = null;
                         // Direct mode places on exactly spawnPos; if it fails, spawned stays null.
-                        if (GenPlace.TryPlaceThing(thing, spawnPos, map, ThingPlaceMode.Direct, out output, null, null, null, 1))
+                        if (GenPlace.TryPlaceThing(thing, spawnPos, map, ThingPlaceMode.Direct, out Thing output))
                         {
                             spawned = output;
                             Log.Message("[BuildingCapsuleVehiclePatch] GenPlace success: " + spawned.Label);
