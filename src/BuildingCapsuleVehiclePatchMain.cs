@@ -324,7 +324,7 @@ namespace BuildingCapsuleVehiclePatch
         /// Appends a label-only command that shows how many vehicles on the platform would fit; its
         /// action does nothing.
         /// </summary>
-        public static void GetGizmos_Postfix(ref System.Collections.Generic.IEnumerable<Gizmo> __result, Thing __instance)
+        public static void GetGizmos_Postfix(ref IEnumerable<Gizmo> __result, Thing __instance)
         {
             try
             {
@@ -425,8 +425,7 @@ namespace BuildingCapsuleVehiclePatch
                             {
                                 // Every vehicle is placed at the platform's own position cell, not
                                 // at its former offset on the platform.
-                                IntVec3 spawnPos = platPos;
-                                Thing respawned = GenSpawn.Spawn(vehiclePawn, spawnPos, map, WipeMode.Vanish);
+                                Thing respawned = GenSpawn.Spawn(vehiclePawn, platPos, map, WipeMode.Vanish);
                                 if (respawned != null)
                                 {
                                     respawned.Rotation = vehiclePawn.Rotation;
@@ -434,7 +433,7 @@ namespace BuildingCapsuleVehiclePatch
                                 }
                                 else
                                 {
-                                    Log.Warning($"[BuildingCapsuleVehiclePatch] Failed to re-spawn despawned vehicle");
+                                    Log.Warning("[BuildingCapsuleVehiclePatch] Failed to re-spawn despawned vehicle");
                                 }
                             }
                             catch (Exception ex)
